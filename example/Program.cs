@@ -1,0 +1,87 @@
+using System;
+using System.Globalization;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Plays the engine's part: builds the scene, steps its frames and hands the player's commands to
+/// the scripts, one a line on standard input, printing what the screen shows after each.
+/// </summary>
+public static class Program
+{
+	public static void Main()
+	{
+		GameScene scene = GameScene.Build();
+		// The scripts start, then the store answers.
+		Engine.Step(2);
+		Print(scene);
+		string line;
+		while (!Application.quitRequested && (line = Console.ReadLine()) != null)
+		{
+			string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+			{
+				continue;
+			}
+			Console.WriteLine("> " + line.Trim());
+			switch (words[0])
+			{
+			case "tap":
+				scene.Tap();
+				break;
+			case "wait":
+				Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
+				break;
+			case "click":
+				if (!scene.Click(words[1]))
+				{
+					Console.WriteLine("no button " + words[1] + " shows");
+				}
+				break;
+			case "set":
+				scene.scrollbars[words[1]].value = float.Parse(words[2], CultureInfo.InvariantCulture);
+				break;
+			case "escape":
+				Input.SetKeyUp(KeyCode.Escape);
+				break;
+			case "pause":
+				Engine.Broadcast("OnApplicationPause", true);
+				break;
+			default:
+				Console.WriteLine("commands: tap, wait S, click NAME, set NAME VALUE, escape, pause");
+				break;
+			}
+			Engine.Step();
+			Print(scene);
+		}
+		if (Application.quitRequested)
+		{
+			Console.WriteLine("the game quit");
+		}
+	}
+
+	private static void Print(GameScene scene)
+	{
+		foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
+		{
+			if (text.text.Length > 0 && !text.transform.IsChildOf(scene.ui.dialogPanel.transform) && !text.transform.IsChildOf(scene.ui.unlockedPanel.transform))
+			{
+				Console.WriteLine("  " + text.name + ": " + text.text);
+			}
+		}
+		// A trigger plays the panel's show animation once.
+		Animator dialog = scene.ui.dialogPanel.GetComponent<Animator>();
+		if (dialog.GetBool("OnDialogShow"))
+		{
+			dialog.ResetTrigger("OnDialogShow");
+			Console.WriteLine("  [dialog] " + scene.ui.dialogTitle.text + ": " + scene.ui.dialogText.text);
+		}
+		Animator unlocked = scene.ui.unlockedPanel.GetComponent<Animator>();
+		if (unlocked.GetBool("OnUnlock"))
+		{
+			unlocked.ResetTrigger("OnUnlock");
+			Console.WriteLine("  [unlocked] " + scene.ui.unlockedPanel.transform.Find("Text").GetComponent<Text>().text);
+		}
+		Console.WriteLine("  ad banner: " + (scene.adBanner.GetBool("AdShowing") ? "up" : "down"));
+	}
+}
