@@ -73,12 +73,11 @@ public class GameScene
 
 		ui.customizeTexPanel = Make("Materials", canvas);
 		Transform materials = ui.customizeTexPanel.transform;
-		scene.MakeMaterialButton(materials, "Steel", new Color(0.6f, 0.6f, 0.65f), 0f, null);
-		Material carbon = MakeMaterial("Carbon", new Color(0.1f, 0.1f, 0.1f), 0.3f, 0.8f);
-		Resources.Register("Carbon", carbon);
-		scene.MakeMaterialButton(materials, "Carbon", carbon.color, 0f, null).materialResourceName = "Carbon";
-		scene.MakeMaterialButton(materials, "Gold", new Color(1f, 0.8f, 0.2f), 2f, "G O L D  S P I N N E R");
-		scene.MakeMaterialButton(materials, "Neon", new Color(0.2f, 1f, 0.6f), 3f, "N E O N  S P I N N E R");
+		scene.MakeMaterialButton(materials, "Steel", MakeMaterial("Steel", new Color(0.6f, 0.6f, 0.65f), 0.5f, 0.6f), 0f, null);
+		Resources.Register("Carbon", MakeMaterial("Carbon", new Color(0.1f, 0.1f, 0.1f), 0.3f, 0.8f));
+		scene.MakeMaterialButton(materials, "Carbon", null, 0f, null).materialResourceName = "Carbon";
+		scene.MakeMaterialButton(materials, "Gold", MakeMaterial("Gold", new Color(1f, 0.8f, 0.2f), 0.9f, 0.7f), 2f, "G O L D  S P I N N E R");
+		scene.MakeMaterialButton(materials, "Neon", MakeMaterial("Neon", new Color(0.2f, 1f, 0.6f), 0.2f, 0.9f), 3f, "N E O N  S P I N N E R");
 
 		scene.purchaseManager = new GameObject("PurchaseManager").AddComponent<PurchaseManager>();
 
@@ -184,11 +183,10 @@ public class GameScene
 		return true;
 	}
 
-	private UIMaterialButton MakeMaterialButton(Transform panel, string name, Color color, float unlockLevel, string description)
+	private UIMaterialButton MakeMaterialButton(Transform panel, string name, Material material, float unlockLevel, string description)
 	{
 		UIMaterialButton umb = Make(name, panel).AddComponent<UIMaterialButton>();
-		umb.texMaterial = MakeMaterial(name, color, 0.5f, 0.6f);
-		umb.texMaterial.mainTextureScale = new Vector2(0.5f, 4f);
+		umb.texMaterial = material;
 		umb.texIcon = Make(name + " Icon", umb.transform).AddComponent<Image>();
 		umb.texIcon.sprite = new Sprite { name = name };
 		umb.lockIcon = Make(name + " Lock", umb.transform).AddComponent<Image>();
@@ -262,7 +260,7 @@ public class GameScene
 
 	private static Material MakeMaterial(string name, Color color, float metallic, float glossiness)
 	{
-		Material material = new Material(Shader.Find("Standard")) { name = name, color = color };
+		Material material = new Material(Shader.Find("Standard")) { name = name, color = color, mainTextureScale = new Vector2(0.5f, 4f) };
 		material.SetFloat("_Metallic", metallic);
 		material.SetFloat("_Glossiness", glossiness);
 		return material;

@@ -25,7 +25,7 @@ namespace UnityEngine
         /// <summary>Starts afresh, as a new launch: every object is gone and the clock is back at 0.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects) MarkDestroyed(go);
+            foreach (GameObject go in objects.ToArray()) MarkDestroyed(go);
             objects.Clear();
             behaviours.Clear();
             routines.Clear();
