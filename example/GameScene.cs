@@ -9,7 +9,7 @@ using UnityEngine.UI;
 /// </summary>
 public class GameScene
 {
-	public static readonly BoostType[] BoostTypes =
+	private static readonly BoostType[] BoostTypes =
 	{
 		BoostType.BOOST10, BoostType.BOOST20, BoostType.BOOST50,
 		BoostType.FRICTION050, BoostType.FRICTION025, BoostType.FRICTION000,
@@ -22,8 +22,8 @@ public class GameScene
 	public Animator screens;
 	public Animator adBanner;
 	public AudioSource music;
-	public Button tapArea;
-	public readonly Dictionary<string, Button> buttons = new Dictionary<string, Button>();
+	private Button tapArea;
+	private readonly Dictionary<string, Button> buttons = new Dictionary<string, Button>();
 	public readonly Dictionary<string, Scrollbar> scrollbars = new Dictionary<string, Scrollbar>();
 	public readonly Dictionary<BoostType, UIBoost> shopBoosts = new Dictionary<BoostType, UIBoost>();
 	public readonly Dictionary<BoostType, UIBoost> hudBoosts = new Dictionary<BoostType, UIBoost>();

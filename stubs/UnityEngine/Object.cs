@@ -290,8 +290,6 @@ namespace UnityEngine
         /// <summary>The child with that name, or null.</summary>
         public Transform Find(string childName) => children.Find(c => c.name == childName);
 
-        public int childCount => children.Count;
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 

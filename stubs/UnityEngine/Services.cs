@@ -56,7 +56,6 @@ namespace UnityEngine.Purchasing
     {
         public string id { get; internal set; }
         public string storeSpecificId { get; internal set; }
-        public ProductType type { get; internal set; }
     }
 
     public class ProductMetadata
@@ -75,8 +74,6 @@ namespace UnityEngine.Purchasing
     {
         internal readonly List<Product> products = new List<Product>();
 
-        public Product[] all => products.ToArray();
-
         /// <summary>The product with that id, else null.</summary>
         public Product WithID(string id) => products.Find(p => p.definition.id == id);
     }
@@ -94,7 +91,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            definitions.Add(new ProductDefinition { id = id, storeSpecificId = id, type = type });
+            definitions.Add(new ProductDefinition { id = id, storeSpecificId = id });
             return this;
         }
     }

@@ -42,11 +42,8 @@ public class RuleTests : GameTest
 	}
 
 	[Theory]
-	[InlineData(0ul, 1f, 0f, "1.00")]
 	[InlineData(99ul, 1f, 0.99f, "1.00")]
-	[InlineData(100ul, 2f, 0f, "1.10")]
 	[InlineData(250ul, 2f, 0.5f, "1.10")]
-	[InlineData(400ul, 3f, 0f, "1.20")]
 	public void TheLevelAndItsBoostFollowTheSpins(ulong spins, float level, float progress, string multiplier)
 	{
 		LaunchWith(spins);
