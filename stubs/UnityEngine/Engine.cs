@@ -15,8 +15,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> routines = new List<Coroutine>();
-        private static readonly List<(MonoBehaviour owner, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
-        private static readonly List<(Object target, float time)> destroys = new List<(Object, float)>();
+        private static readonly List<(MonoBehaviour owner, string method, double time)> invokes = new List<(MonoBehaviour, string, double)>();
+        private static readonly List<(Object target, double time)> destroys = new List<(Object, double)>();
         private static readonly List<(int frame, Action action)> later = new List<(int, Action)>();
         private static readonly Queue<Event> guiEvents = new Queue<Event>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -58,7 +58,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour b in behaviours.ToArray())
             {
-                if (Live(b) && b.gameObject.activeInHierarchy) Call(b, methodName, value);
+                if (InScene(b)) Call(b, methodName, value);
             }
         }
 
@@ -103,7 +103,8 @@ namespace UnityEngine
         }
 
         private static bool Live(MonoBehaviour b) => !b.destroyed && b.gameObject;
-        private static bool Active(MonoBehaviour b) => Live(b) && b.enabled && b.gameObject.activeInHierarchy;
+        private static bool InScene(MonoBehaviour b) => Live(b) && b.gameObject.activeInHierarchy;
+        private static bool Active(MonoBehaviour b) => InScene(b) && b.enabled;
 
         private static void ForEachStarted(string methodName)
         {
@@ -118,7 +119,7 @@ namespace UnityEngine
             foreach (Coroutine r in routines.ToArray())
             {
                 // A coroutine stops when its object is destroyed or made inactive.
-                if (!Live(r.owner) || !r.owner.gameObject.activeInHierarchy) routines.Remove(r);
+                if (!InScene(r.owner)) routines.Remove(r);
                 else if (Time.frameCount >= r.frame && clock + 1e-4 >= r.time) Advance(r);
             }
             foreach (var i in invokes.ToArray())
@@ -166,9 +167,9 @@ namespace UnityEngine
         }
 
         internal static void ScheduleInvoke(MonoBehaviour owner, string methodName, float time) =>
-            invokes.Add((owner, methodName, (float)(clock + time)));
+            invokes.Add((owner, methodName, clock + time));
 
-        internal static void ScheduleDestroy(Object target, float time) => destroys.Add((target, (float)(clock + time)));
+        internal static void ScheduleDestroy(Object target, float time) => destroys.Add((target, clock + time));
 
         /// <summary>Runs the action on the next frame, after the scripts' Updates.</summary>
         internal static void Later(Action action) => later.Add((Time.frameCount, action));
