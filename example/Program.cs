@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
@@ -39,6 +40,11 @@ public static class Program
 				}
 				break;
 			case "set":
+				if (!scene.scrollbars.ContainsKey(words[1]))
+				{
+					Console.WriteLine("no scrollbar " + words[1]);
+					break;
+				}
 				scene.scrollbars[words[1]].value = float.Parse(words[2], CultureInfo.InvariantCulture);
 				break;
 			case "escape":
@@ -62,6 +68,13 @@ public static class Program
 
 	private static void Print(GameScene scene)
 	{
+		foreach (string screen in new[] { "Main", "Customize", "Shop" })
+		{
+			if (scene.screens.GetCurrentAnimatorStateInfo(0).IsName(screen))
+			{
+				Console.WriteLine("  screen: " + screen);
+			}
+		}
 		foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
 		{
 			if (text.text.Length > 0 && !text.transform.IsChildOf(scene.ui.dialogPanel.transform) && !text.transform.IsChildOf(scene.ui.unlockedPanel.transform))
@@ -69,6 +82,15 @@ public static class Program
 				Console.WriteLine("  " + text.name + ": " + text.text);
 			}
 		}
+		Console.WriteLine("  level progress: " + scene.ui.levelProgress.value.ToString("0.00", CultureInfo.InvariantCulture));
+		if (scene.screens.GetCurrentAnimatorStateInfo(0).IsName("Customize"))
+		{
+			foreach (KeyValuePair<string, Scrollbar> bar in scene.scrollbars)
+			{
+				Console.WriteLine("  " + bar.Key + ": " + bar.Value.value.ToString("0.00", CultureInfo.InvariantCulture));
+			}
+		}
+		Console.WriteLine("  music: " + (scene.music.isPlaying ? "playing" : "paused"));
 		// A trigger plays the panel's show animation once.
 		Animator dialog = scene.ui.dialogPanel.GetComponent<Animator>();
 		if (dialog.GetBool("OnDialogShow"))
