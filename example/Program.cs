@@ -40,12 +40,13 @@ public static class Program
 				}
 				break;
 			case "set":
-				if (!scene.scrollbars.ContainsKey(words[1]))
+				Scrollbar scrollbar;
+				if (!scene.scrollbars.TryGetValue(words[1], out scrollbar))
 				{
 					Console.WriteLine("no scrollbar " + words[1]);
 					break;
 				}
-				scene.scrollbars[words[1]].value = float.Parse(words[2], CultureInfo.InvariantCulture);
+				scrollbar.value = float.Parse(words[2], CultureInfo.InvariantCulture);
 				break;
 			case "escape":
 				Input.SetKeyUp(KeyCode.Escape);
@@ -68,13 +69,8 @@ public static class Program
 
 	private static void Print(GameScene scene)
 	{
-		foreach (string screen in new[] { "Main", "Customize", "Shop" })
-		{
-			if (scene.screens.GetCurrentAnimatorStateInfo(0).IsName(screen))
-			{
-				Console.WriteLine("  screen: " + screen);
-			}
-		}
+		string screen = Array.Find(new[] { "Main", "Customize", "Shop" }, scene.screens.GetCurrentAnimatorStateInfo(0).IsName);
+		Console.WriteLine("  screen: " + screen);
 		foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
 		{
 			if (text.text.Length > 0 && !text.transform.IsChildOf(scene.ui.dialogPanel.transform) && !text.transform.IsChildOf(scene.ui.unlockedPanel.transform))
@@ -83,7 +79,7 @@ public static class Program
 			}
 		}
 		Console.WriteLine("  level progress: " + scene.ui.levelProgress.value.ToString("0.00", CultureInfo.InvariantCulture));
-		if (scene.screens.GetCurrentAnimatorStateInfo(0).IsName("Customize"))
+		if (screen == "Customize")
 		{
 			foreach (KeyValuePair<string, Scrollbar> bar in scene.scrollbars)
 			{
