@@ -55,9 +55,10 @@ public class Bomb : MonoBehaviour
 		{
 			explosionPos = base.transform.position;
 			explodingObjects = Physics.OverlapSphere(this.explosionPos, this.radius);
+			Bomb cleanupBomb = null;
 			if (emitterDestroyDelay > 0f)
 			{
-				Bomb cleanupBomb = new GameObject("BombCleanup").AddComponent<Bomb>();
+				cleanupBomb = new GameObject("BombCleanup").AddComponent<Bomb>();
 				cleanupBomb.Invoke("OnEmitterDestroy", emitterDestroyDelay);
 			}
 			GameObject bombExplosionClone = null;
@@ -68,12 +69,17 @@ public class Bomb : MonoBehaviour
 				// needed to clear the ground.
 				bombExplosionClone = Object.Instantiate<GameObject>(a.explosion, base.transform.position + this.GetGroundOffset(a.explosion), a.explosion.transform.localRotation);
 				bombExplosionClone.transform.localScale = a.explosion.transform.lossyScale;
+				if (cleanupBomb)
+				{
+					// The cleanup object takes the effects with it when it is destroyed.
+					bombExplosionClone.transform.parent = cleanupBomb.transform;
+				}
 				if (a.delay > 0f)
 				{
 					GameObject delayExplosion = new GameObject("Bomb Explosion delay");
 					// The delayed activation runs on a separate object because this bomb destroys
 					// itself before the delay can elapse.
-					delayExplosion.AddComponent<Bomb>().StartCoroutine(StartExplosion(bombExplosionClone, a.delay));
+					delayExplosion.AddComponent<Bomb>().StartCoroutine(StartExplosion(bombExplosionClone, a.delay, delayExplosion));
 				}
 				else
 				{
@@ -102,16 +108,16 @@ public class Bomb : MonoBehaviour
 				r.enabled = false;
 			}
 			float startTime = Time.realtimeSinceStartup;
-			// Only the last spawned effect is used for syncing; with an empty explosion list this
-			// clone is null.
-			ParticleSystem bombExplosionSystem = bombExplosionClone.GetComponent<ParticleSystem>();
+			// Only the last spawned effect is used for syncing; with an empty explosion list there
+			// is none and nothing is synced.
+			ParticleSystem bombExplosionSystem = bombExplosionClone ? bombExplosionClone.GetComponent<ParticleSystem>() : null;
 			int synct = 0;
 			Collider[] array5 = this.explodingObjects;
 			foreach (Collider ex in array5)
 			{
 				if (!ex)
 				{
-					if (this.syncExplosion)
+					if (this.syncExplosion && bombExplosionSystem)
 					{
 						// Advances the effect by an equal share of its duration per collider, e.g.
 						// 4 colliders and 2 s duration step through 0, 0.5, 1 and 1.5 s.
@@ -129,7 +135,7 @@ public class Bomb : MonoBehaviour
 						hitTargetObject.gameObject.SendMessage("OnPreExplode", this.explodingObjects, SendMessageOptions.DontRequireReceiver);
 						hitTargetObject.gameObject.SendMessage("OnExplode", this, SendMessageOptions.DontRequireReceiver);
 					}
-					if (this.syncExplosion)
+					if (this.syncExplosion && bombExplosionSystem)
 					{
 						bombExplosionSystem.Simulate(bombExplosionSystem.main.duration * synct / this.explodingObjects.Length);
 						synct++;
@@ -194,12 +200,13 @@ public class Bomb : MonoBehaviour
 		return (Vector3.Distance(bombExplosion.transform.position, base.transform.position) + groundDistance) * Vector3.up;
 	}
 
-	private static IEnumerator StartExplosion(GameObject bombGo, float delay)
+	private static IEnumerator StartExplosion(GameObject bombGo, float delay, GameObject helper)
 	{
 		if (delay > 0f)
 		{
 			yield return new WaitForSeconds(delay);
 		}
 		bombGo.SetActive(true);
+		Object.Destroy(helper);
 	}
 }

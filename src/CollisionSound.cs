@@ -105,7 +105,7 @@ public class CollisionSound : MonoBehaviour
 						audioSources[i].audioSource.name = "Collision sound";
 						audioSources[i].audioSource.GetComponent<AudioSource>().clip = null;
 					}
-					// soundCount is counted but never limited here.
+					// Slots already playing this clip are counted, so no clip takes more than maxPerSound.
 					if (audioSources[i].audioSource.GetComponent<AudioSource>().clip && audioSources[i].audioSource.GetComponent<AudioSource>().clip.name == this.collisionSound.name)
 					{
 						soundCount++;
@@ -124,7 +124,7 @@ public class CollisionSound : MonoBehaviour
 						break;
 					}
 				}
-				if (go && audiosrc)
+				if (go && audiosrc && soundCount < maxPerSound)
 				{
 					go.name = "Collision sound " + base.name;
 					go.transform.position = base.transform.position;

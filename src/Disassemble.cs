@@ -154,6 +154,10 @@ public class Disassemble : MonoBehaviour
 
     protected void OnDestroy()
     {
+        if (progressTransform)
+        {
+            Destroy(progressTransform.gameObject);
+        }
     }
 
     public void OnPreExplode(Collider[] explodingObjects)

@@ -20,9 +20,10 @@ public class TouchAnim : MonoBehaviour {
     }
 
     public void RefreshMaterials(int materialIndex, Material mat) {
+		oldMaterials[materialIndex] = mat;
 		if(isSelected) {
-			oldMaterials[materialIndex] = mat;
 			OnDeselected();
+			RefreshMaterials(materialIndex, mat);
 			OnSelected();
 			return;
 		}

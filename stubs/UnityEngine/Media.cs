@@ -51,7 +51,7 @@ namespace UnityEngine
         public bool enabled = true;
         public int lightmapIndex = -1;
         private Material[] shared = new Material[0];
-        [NonSerialized] private bool instanced;
+        [NonSerialized] private readonly HashSet<Material> own = new HashSet<Material>();
 
         public Material[] sharedMaterials
         {
@@ -59,24 +59,22 @@ namespace UnityEngine
             set => shared = (Material[])value.Clone();
         }
 
-        /// <summary>The first read makes the renderer's own copies, as Unity does; sharedMaterials read
-        /// before keep the originals.</summary>
+        /// <summary>A read makes the renderer's own copy of each material it doesn't own yet, as Unity
+        /// does; sharedMaterials read before keep the originals.</summary>
         public Material[] materials
         {
             get
             {
-                if (!instanced)
-                {
-                    shared = Array.ConvertAll(shared, m => m ? new Material(m) { name = m.name + " (Instance)" } : m);
-                    instanced = true;
-                }
+                shared = Array.ConvertAll(shared, m => !m || own.Contains(m) ? m : Own(new Material(m) { name = m.name + " (Instance)" }));
                 return (Material[])shared.Clone();
             }
-            set
-            {
-                shared = (Material[])value.Clone();
-                instanced = true;
-            }
+            set => shared = (Material[])value.Clone();
+        }
+
+        private Material Own(Material copy)
+        {
+            own.Add(copy);
+            return copy;
         }
 
         public Material material

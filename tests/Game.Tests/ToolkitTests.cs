@@ -99,6 +99,29 @@ public class ToolkitTests : GameTest
 	}
 
 	[Fact]
+	public void ARefreshedMaterialIsShownAndKeepsItsColourThroughSelection()
+	{
+		Disassemble part = Part("Pin", Vector3.zero);
+		TouchAnim anim = part.gameObject.AddComponent<TouchAnim>();
+		Engine.Step();
+		Renderer renderer = part.GetComponent<Renderer>();
+		Material cyan = new Material(Shader.Find("Standard")) { name = "Cyan", color = Color.cyan };
+		Material magenta = new Material(Shader.Find("Standard")) { name = "Magenta", color = Color.magenta };
+
+		anim.RefreshMaterials(0, cyan);
+		anim.OnSelected();
+		anim.OnDeselected();
+		Assert.Equal(Color.cyan, renderer.material.color);
+
+		anim.OnSelected();
+		anim.RefreshMaterials(0, magenta);
+		Assert.StartsWith("Magenta", renderer.material.name);
+		Assert.Equal(Color.green, renderer.material.color);
+		anim.OnDeselected();
+		Assert.Equal(Color.magenta, renderer.material.color);
+	}
+
+	[Fact]
 	public void ATurnLimitedPartComesOffWhenTurnedToItsAngle()
 	{
 		Disassemble part = Part("Cap", Vector3.zero);
@@ -161,6 +184,28 @@ public class ToolkitTests : GameTest
 		Assert.False(far.GetComponent<Rigidbody>());
 		Assert.True(bomb == null);
 		Assert.Single(Object.FindObjectsOfType<ParticleSystem>());
+	}
+
+	[Fact]
+	public void ABombWithoutEffectsStillGoesOffAndTimedEffectsAreCleared()
+	{
+		Disassemble part = Part("Part", new Vector3(1f, 0f, 0f));
+		Bomb bare = MakeBomb();
+		bare.bombExplosions = new BombExplosion[0];
+		bare.syncExplosion = true;
+		Bomb timed = MakeBomb();
+		timed.emitterDestroyDelay = 2f;
+		Engine.Step();
+		bare.gameObject.SendMessage("OnBomb");
+		Engine.Step();
+		Assert.True(bare == null);
+		Assert.Equal(DisassembleState.Disassembled, part.GetDisassembleState());
+
+		timed.gameObject.SendMessage("OnBomb");
+		Engine.Step();
+		Assert.Single(Object.FindObjectsOfType<ParticleSystem>());
+		Engine.Run(2.1f);
+		Assert.Empty(Object.FindObjectsOfType<ParticleSystem>());
 	}
 
 	[Fact]
