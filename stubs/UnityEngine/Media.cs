@@ -17,6 +17,8 @@ namespace UnityEngine
         private Dictionary<string, Color> colors = new Dictionary<string, Color> { ["_Color"] = Color.white };
 
         public Vector2 mainTextureScale = Vector2.one;
+        /// <summary>The renderer that made this copy for itself, if one did.</summary>
+        internal Renderer owner;
 
         public Material(Shader shader) { name = shader.name; }
 
@@ -51,7 +53,6 @@ namespace UnityEngine
         public bool enabled = true;
         public int lightmapIndex = -1;
         private Material[] shared = new Material[0];
-        [NonSerialized] private readonly HashSet<Material> own = new HashSet<Material>();
 
         public Material[] sharedMaterials
         {
@@ -65,16 +66,10 @@ namespace UnityEngine
         {
             get
             {
-                shared = Array.ConvertAll(shared, m => !m || own.Contains(m) ? m : Own(new Material(m) { name = m.name + " (Instance)" }));
+                shared = Array.ConvertAll(shared, m => !m || m.owner == this ? m : new Material(m) { name = m.name + " (Instance)", owner = this });
                 return (Material[])shared.Clone();
             }
             set => shared = (Material[])value.Clone();
-        }
-
-        private Material Own(Material copy)
-        {
-            own.Add(copy);
-            return copy;
         }
 
         public Material material
