@@ -15,9 +15,9 @@ public class Boost
 
 	private int frame;
 
-	public Boost(BoostType boos, float duration, int quantity)
+	public Boost(BoostType booster, float duration, int quantity)
 	{
-		Booster = boos;
+		Booster = booster;
 		Duration = duration;
 		Quantity = quantity;
 	}
@@ -106,12 +106,12 @@ public class Boost
 
 	public void LoadData(string data)
 	{
-		string[] stuffs = data.Split('|');
-		Booster = (BoostType)System.Enum.Parse(Booster.GetType(), stuffs[0]);
-		Duration = float.Parse(stuffs[1]);
-		Countdown = float.Parse(stuffs[2]);
-		IsStarted = bool.Parse(stuffs[3]);
-		Quantity = int.Parse(stuffs[4]);
+		string[] fields = data.Split('|');
+		Booster = (BoostType)System.Enum.Parse(Booster.GetType(), fields[0]);
+		Duration = float.Parse(fields[1]);
+		Countdown = float.Parse(fields[2]);
+		IsStarted = bool.Parse(fields[3]);
+		Quantity = int.Parse(fields[4]);
 		// Countdown is set to zero whenever a boost ends, so a zero countdown marks a stale
 		// started flag.
 		if (IsStarted && Countdown == 0f)
