@@ -7,9 +7,6 @@ public class AdShowing : MonoBehaviour
 
 	private Animator animator;
 	
-	public AdShowing() {
-	}
-
 	private void Start()
 	{
 		this.animator = base.GetComponent<Animator>();

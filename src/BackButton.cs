@@ -9,9 +9,6 @@ public class BackButton : MonoBehaviour
 
 	private Button targetButton;
 
-	public BackButton() {
-	}
-
 	private void Start()
 	{
 		this.targetButton = base.GetComponent<Button>();

@@ -36,9 +36,6 @@ public class Bomb : MonoBehaviour
 	public bool syncExplosion;
 
 	private Collider[] explodingObjects;
-	
-	public Bomb() {
-	}
 
 	public IEnumerator OnBomb()
 	{
@@ -62,8 +59,7 @@ public class Bomb : MonoBehaviour
 				cleanupBomb.Invoke("OnEmitterDestroy", emitterDestroyDelay);
 			}
 			GameObject bombExplosionClone = null;
-			BombExplosion[] array2 = this.bombExplosions;
-			foreach (BombExplosion a in array2)
+			foreach (BombExplosion a in this.bombExplosions)
 			{
 				// Each effect is spawned above the bomb by its own prefab offset plus any lift
 				// needed to clear the ground.
@@ -101,9 +97,7 @@ public class Bomb : MonoBehaviour
 			}
 			// Detached so that destroying the bomb never takes its parent with it.
 			base.gameObject.transform.parent = null;
-			Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
-			Renderer[] array3 = componentsInChildren;
-			foreach (Renderer r in array3)
+			foreach (Renderer r in GetComponentsInChildren<Renderer>())
 			{
 				r.enabled = false;
 			}
@@ -112,8 +106,7 @@ public class Bomb : MonoBehaviour
 			// is none and nothing is synced.
 			ParticleSystem bombExplosionSystem = bombExplosionClone ? bombExplosionClone.GetComponent<ParticleSystem>() : null;
 			int synct = 0;
-			Collider[] array5 = this.explodingObjects;
-			foreach (Collider ex in array5)
+			foreach (Collider ex in this.explodingObjects)
 			{
 				if (!ex)
 				{
@@ -127,7 +120,7 @@ public class Bomb : MonoBehaviour
 				}
 				else
 				{
-					Transform hitTargetObject = Bomb.FindHitTargetTransform(ex.GetComponent<Collider>().transform);
+					Transform hitTargetObject = Bomb.FindHitTargetTransform(ex.transform);
 					if (hitTargetObject)
 					{
 						// Targets first get the full overlap list, then the bomb itself, so they

@@ -166,8 +166,7 @@ public class CollisionSound : MonoBehaviour
 		}
 		Collider[] colliders = outermostDisassemble.GetComponentsInChildren<Collider>();
 		float volume = 0f;
-		Collider[] array = colliders;
-		foreach (Collider coll in array)
+		foreach (Collider coll in colliders)
 		{
 			// Sums world bounding-box volumes, which overstate rotated or hollow colliders.
 			volume += coll.bounds.size.x * coll.bounds.size.y * coll.bounds.size.z;
